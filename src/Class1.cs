@@ -1,0 +1,6 @@
+namespace MindmapXtreme.UI
+{
+    public class Class1
+    {
+    }
+}
