@@ -1,7 +1,6 @@
 using DevExpress.XtraSplashScreen;
 using QuabeRa.Core;
 using QuabeRa.Core.Forms;
-using QuabeRa.Installation;
 using QuabeRa.ModuleBase.Interfaces;
 using QuabeRa.Xtreme.Common;
 

@@ -1,5 +1,4 @@
 using DevExpress.Xpo;
-using DevExpress.Xpo.DB.Exceptions;
 using DevExpress.XtraEditors;
 using DevExpress.XtraSplashScreen;
 using MindmapXtreme.UI.BusinessObjects;
@@ -7,7 +6,6 @@ using MindmapXtreme.UI.ViewModels;
 using QuabeRa.Core;
 using QuabeRa.Core.Configuration;
 using QuabeRa.Core.Forms;
-using QuabeRa.Core.Services;
 using QuabeRa.Data;
 using QuabeRa.Data.Helper;
 using QuabeRa.Diagram.BusinessObjects;
@@ -18,8 +16,6 @@ using QuabeRa.Xtreme.Common.Services;
 using System;
 using System.ComponentModel;
 using System.IO;
-using QuabeRa.ModuleBase.Enums;
-using QuabeRa.Diagram.Core.Enums;
 using System.Windows.Forms;
 
 namespace MindmapXtreme.UI.Services

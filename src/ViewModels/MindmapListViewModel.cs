@@ -1,14 +1,9 @@
 using MindmapXtreme.UI.BusinessObjects;
-using QuabeRa.ModuleBase.Enums;
 using QuabeRa.ModuleBase.ViewModels;
 using QuabeRa.Xtreme.Common.BusinessObjects;
-using QuabeRa.Xtreme.Common.ViewModels;
 using DevExpress.Xpo;
-using QuabeRa.Modules.Mindmap.ViewModels;
 using QuabeRa.Modules.Mindmap.BusinessObjects;
 using QuabeRa.Xtreme.Common;
-using DevExpress.XtraEditors.Repository;
-using DevExpress.XtraEditors.Controls;
 
 namespace MindmapXtreme.UI.ViewModels
 {

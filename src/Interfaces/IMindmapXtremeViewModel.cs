@@ -1,0 +1,6 @@
+namespace MindmapXtreme.UI.Interfaces
+{
+    public interface IMindmapXtremeViewModel
+    {
+    }
+}
