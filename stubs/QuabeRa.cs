@@ -246,6 +246,10 @@ namespace QuabeRa.ModuleBase.ViewModels
 
         public void Open()
         {
+            if (SelectedItem == null)
+            {
+                return;
+            }
             var moduleType = GetType().Assembly.GetTypes().First(type => type.IsClass && typeof(IDefaultModuleViewModel).IsAssignableFrom(type));
             ((IMainViewModel)ParentViewModel).ShowModule(Activator.CreateInstance(moduleType, SelectedItem));
         }

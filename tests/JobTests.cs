@@ -193,12 +193,16 @@ namespace MindmapXtreme.UI.Tests
         }
 
         [Fact]
-        public void ListSaveAsWithNothingSelectedDoesNothing()
+        public void ListCommandsWithNothingSelectedDoNothing()
         {
             Start();
             var list = new MindmapListViewModel();
+            form.ShowModule(list);
             list.SaveAs();
+            list.Print();
+            list.Open();
             Assert.Single(list.Items);
+            Assert.Equal(1, Tabs.TabCount);
         }
 
         [Fact]

@@ -45,12 +45,17 @@ namespace MindmapXtreme.UI.ViewModels
         public override void Print()
         {
             var item = this.SelectedItem as MainMindmapObject;
+            if (item == null)
+            {
+                return;
+            }
 
             var print = new QuabeRa.ModuleBase.Controls.PrintControl();
             print.Dock = System.Windows.Forms.DockStyle.Fill;
             System.Drawing.Image customImage;
             // Prints the stored Thumbnail image rather than rendering the diagram again.
-            using (var stream = new System.IO.MemoryStream(item.Thumbnail)) customImage = System.Drawing.Image.FromStream(stream);
+            // The stream stays open, as the image reads it for as long as it is drawn.
+            customImage = System.Drawing.Image.FromStream(new System.IO.MemoryStream(item.Thumbnail));
             print.Initialize(customImage);
 
             // The preview opens maximized and non-modal.
