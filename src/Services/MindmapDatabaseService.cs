@@ -75,9 +75,9 @@ namespace MindmapXtreme.UI.Services
                         {
                             // UpdateChild may return null, and those children are skipped.
                             // Non-null results are saved in the new session.
-                            var k = UpdateChild(obj, newUnit);
-                            if (k != null)
-                                ((XPCustomObject)k).Save();
+                            var newChild = UpdateChild(obj, newUnit);
+                            if (newChild != null)
+                                ((XPCustomObject)newChild).Save();
                         }
 
                         newObj.Save();

@@ -59,13 +59,13 @@ namespace MindmapXtreme.UI.ViewModels
             print.Initialize(customImage);
 
             // The preview opens maximized and non-modal.
-            var XTraForm = new DevExpress.XtraEditors.XtraForm()
+            var previewForm = new DevExpress.XtraEditors.XtraForm()
             {
                 Controls = { print },
                 WindowState = System.Windows.Forms.FormWindowState.Maximized
             };
 
-            XTraForm.Show();
+            previewForm.Show();
         }
     }
 }
