@@ -31,7 +31,7 @@ namespace MindmapXtreme.UI
 
         protected override string GetViewerCaption()
         {
-            return "MindmapXtreme " + "Viewer";
+            return "MindmapXtreme Viewer";
         }
 
         protected override string GetFileNameFilter()

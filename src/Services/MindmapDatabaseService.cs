@@ -24,10 +24,10 @@ namespace MindmapXtreme.UI.Services
     /// On first run it copies mindmaps, search items and the system record from the old
     /// extreme.mapx file into the new database.
     /// </summary>
-    public class MindmapDatabaseService : QuabeRa.Xtreme.Common.Services.DatabaseService
+    public class MindmapDatabaseService : DatabaseService
     {
 
-        public MindmapDatabaseService(QuabeRa.Core.Configuration.SoftwareConfiguration config, QuabeRa.Core.Configuration.VersionConfiguration version) : base(config, version)
+        public MindmapDatabaseService(SoftwareConfiguration config, VersionConfiguration version) : base(config, version)
         {
         }
 
@@ -48,9 +48,9 @@ namespace MindmapXtreme.UI.Services
             {
                 // Migration runs only when the old file exists and no file exists yet at
                 // config.DatabasePath.
-                if (File.Exists(config.DatabasePath) == false)
+                if (!File.Exists(config.DatabasePath))
                 {
-                    if (SplashScreenManager.Default.IsSplashFormVisible == true)
+                    if (SplashScreenManager.Default.IsSplashFormVisible)
                     {
                         SplashScreenManager.Default.SendCommand(SplashScreenFormBase.SplashScreenCommand.Description, "Please wait while software is updated.");
                     }

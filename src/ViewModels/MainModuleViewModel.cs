@@ -40,7 +40,7 @@ namespace MindmapXtreme.UI.ViewModels
         /// <summary>
         /// Null when the parent is not an IMainViewModel, because the "as" cast does not throw.
         /// </summary>
-        public IMainViewModel MainViewModel { get { return (ParentViewModel as IMainViewModel); } }
+        public IMainViewModel MainViewModel { get { return ParentViewModel as IMainViewModel; } }
 
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace MindmapXtreme.UI.ViewModels
                 var frm = new DocumentMergeModule();
                 // The module receives the parent view model and this view model before it is
                 // shown.
-                ViewModelHelper.SetModuleParameters(frm, ((ISupportParentViewModel)this).ParentViewModel, this);
+                ViewModelHelper.SetModuleParameters(frm, ParentViewModel, this);
 
                 MainViewModel.ShowModule(frm);
             }

@@ -26,7 +26,7 @@ namespace MindmapXtreme.UI.ViewModels
             {
                 // The clone is made in the list's unit of work, so AddObject and Save persist it
                 // with the list.
-                var copy = ((SelectedItem as MainMindmapObject)).Clone(base.uow) as MainMindmapObject;
+                var copy = (SelectedItem as MainMindmapObject).Clone(base.uow) as MainMindmapObject;
 
                 if (copy != null)
                 {
@@ -52,11 +52,9 @@ namespace MindmapXtreme.UI.ViewModels
 
             var print = new QuabeRa.ModuleBase.Controls.PrintControl();
             print.Dock = System.Windows.Forms.DockStyle.Fill;
-            System.Drawing.Image customImage;
             // Prints the stored Thumbnail image rather than rendering the diagram again.
             // The stream stays open, as the image reads it for as long as it is drawn.
-            customImage = System.Drawing.Image.FromStream(new System.IO.MemoryStream(item.Thumbnail));
-            print.Initialize(customImage);
+            print.Initialize(System.Drawing.Image.FromStream(new System.IO.MemoryStream(item.Thumbnail)));
 
             // The preview opens maximized and non-modal.
             var previewForm = new DevExpress.XtraEditors.XtraForm()
